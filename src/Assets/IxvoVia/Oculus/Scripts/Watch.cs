@@ -1,10 +1,8 @@
-using Assets.Audio.Scripts;
 using System;
 using System.Collections.Generic;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
-using static QuestCam;
 
 public class Watch : MonoBehaviour, IVisualsUpdatable
 {
