@@ -14,6 +14,7 @@ public class MatchScene
     public ClientServerInteractor Interactor;
     public GameModeInfo ModeInfo;
     public RoomOptions RoomOptions = new RoomOptions { Password = "4821" };
+    public RoomController Room;
     public GameEvent InteractorAvailable, InteractorInitialized, NetworkRestartHappened, ShouldQuitHappened, XBallBuzzerPressed, XBallTeamConceded;
     public StartArea RedArea, BlueArea;
     public AdminPanel AdminPanel;
@@ -35,6 +36,7 @@ public class MatchScene
             .Set("_timeForFirstPreparation", 20f).Set("_timeForPreparation", 10f)
             .Set("_timeForPlayersReady", 5f).Set("_timeForRound", 120f).Set("_hitCount", 3);
         scene.RoomOptions.IsPublic = publicRoom;
+        scene.Room = new RoomController(scene.RoomOptions);
         scene.RoomOptions.CustomOptions.Set("roomLevel", "Field");
         var gameInfo = new GameInfoPacket();
         gameInfo.Properties.Set("mst.roomIsPublic", publicRoom);
@@ -83,19 +85,22 @@ public class MatchScene
 
         root.SetActive(true);
         scene.InteractorInitialized.AddListener(scene.AdminPanel.InitServerInteractor);
-        interactorObject.GetComponent<NetworkObject>().Spawn();
+        return scene;
+    }
 
+    // Netcode spawns the interactor; the local player that it spawns gets its watches wired.
+    public void Spawn()
+    {
+        Interactor.GetComponent<NetworkObject>().Spawn();
         var localPlayer = PlayerUtils.LocalPlayer;
         if (localPlayer != null)
         {
             foreach (var watch in localPlayer.GetComponentsInChildren<Watch>())
             {
-                scene.InteractorInitialized.AddListener(watch.Init);
+                InteractorInitialized.AddListener(watch.Init);
                 watch.InitPlayer();
             }
         }
-
-        return scene;
     }
 
     // A player prefab: the network player with its eyes, camera and a watch on each wrist.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MasterServerToolkit.MasterServer;
 using UnityEngine;
 
 // The start: Unity's part (the scene, the frames) and the game server's part (the GameMode and its states).
@@ -9,8 +8,9 @@ public static class Program
     public static void Main()
     {
         var scene = MatchScene.Build();
+        scene.Spawn();
         var player = PlayerUtils.LocalPlayer;
-        var mode = new GameMode(GameMode.Modes.Classic, scene.ModeInfo, new RoomController(scene.RoomOptions));
+        var mode = new GameMode(GameMode.Modes.Classic, scene.ModeInfo, scene.Room);
         scene.Interactor.Init(mode);
 
         Console.WriteLine("== Server: Preparation ==");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +7,18 @@ using Xunit;
 // The engine is static: each test starts from an empty world and leaves one behind.
 public abstract class SceneTest : System.IDisposable
 {
-    public void Dispose() => Engine.Quit();
+    protected readonly List<string> Logs = new List<string>();
+
+    protected SceneTest() => Application.logMessageReceived += OnLog;
+
+    public void Dispose()
+    {
+        Engine.Quit();
+        Application.logMessageReceived -= OnLog;
+        PlayerPrefs.DeleteAll();
+    }
+
+    private void OnLog(string message, string stackTrace, LogType type) => Logs.Add($"{type}: {message}");
 
     protected static void Frames(int count, float deltaTime = 1f)
     {

@@ -1,4 +1,3 @@
-using MasterServerToolkit.MasterServer;
 using TMPro;
 using Xunit;
 
@@ -8,7 +7,8 @@ public class WatchTests : SceneTest
     public void RoundTimerShowsTheStatesTimeAndCountsDownToZero()
     {
         var scene = MatchScene.Build();
-        var mode = new GameMode(GameMode.Modes.Classic, scene.ModeInfo, new RoomController(scene.RoomOptions));
+        scene.Spawn();
+        var mode = new GameMode(GameMode.Modes.Classic, scene.ModeInfo, scene.Room);
         scene.Interactor.Init(mode);
         var text = PlayerUtils.LocalPlayer.GetComponentInChildren<TMP_Text>();
 

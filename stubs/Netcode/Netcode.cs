@@ -2,6 +2,7 @@
 // There is no transport: a [ServerRpc] or [ClientRpc] method is a plain call that runs its body at once.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -41,6 +42,10 @@ namespace Unity.Netcode
 
         /// <summary>Stand-in call: a further client connects with this id.</summary>
         public void ConnectClient(ulong clientId) => _clients[clientId] = new NetworkClient { ClientId = clientId };
+
+        /// <summary>Stand-in for the transport: an RPC that a remote client sent runs on its target here.</summary>
+        public void ReceiveRpc(NetworkBehaviour target, string rpcName, params object[] args)
+            => target.GetType().GetMethod(rpcName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
 
         public void DisconnectClient(ulong clientId)
         {

@@ -9,13 +9,11 @@ public class MapVotingServer : NetworkBehaviour
 {
     [SerializeField] private List<Map> _maps = new List<Map>();
 
-    private ClientServerInteractor _interactor;
-
-    public List<Map> Maps => _maps;
+    public ClientServerInteractor Interactor { get; private set; }
 
     public void Init(ClientServerInteractor interactor)
     {
-        _interactor = interactor;
+        Interactor = interactor;
     }
 
     // Offers the maps in a new order.
@@ -74,12 +72,10 @@ public class AdminPanelServer : NetworkBehaviour
 
     public event UnityAction<string> JoinCodeChanged;
 
-    public GameModeInfo ModeInfo { get; private set; }
     public ClientServerInteractor Interactor { get; private set; }
 
     public void Init(GameModeInfo modeInfo, RoomController roomController, ClientServerInteractor interactor)
     {
-        ModeInfo = modeInfo;
         _roomController = roomController;
         Interactor = interactor;
         MadePublic.Value = roomController.Options.IsPublic;
