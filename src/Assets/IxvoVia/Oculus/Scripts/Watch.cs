@@ -139,6 +139,7 @@ public class Watch : MonoBehaviour, IVisualsUpdatable
             if(watchSkin.Time != null)
             {
                 timeText = watchSkin.Time;
+                _updater?.UpdateTextSource(timeText);
             }
 
             if(watchSkin.HitIndicators.Count > 0)
