@@ -107,7 +107,6 @@ public class Skins : MonoBehaviour
 
     public void PickSkin(SkinItem skin)
     {
-        SavePickedSkin(skin);
         PickedSkinChanged?.Invoke(skin);
     }
 
