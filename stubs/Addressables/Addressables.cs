@@ -10,7 +10,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         public AsyncOperationHandle(T result) => Task = System.Threading.Tasks.Task.FromResult(result);
         public Task<T> Task { get; }
-        public T Result => Task.Result;
     }
 }
 

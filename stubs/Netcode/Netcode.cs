@@ -66,11 +66,8 @@ namespace Unity.Netcode
     {
         public ulong OwnerClientId { get; private set; }
         public bool IsPlayerObject { get; private set; }
-        public bool IsSpawned { get; private set; }
-
         public void Spawn()
         {
-            IsSpawned = true;
             foreach (var behaviour in GetComponentsInChildren<NetworkBehaviour>()) behaviour.OnNetworkSpawn();
         }
 

@@ -245,7 +245,7 @@ namespace UnityEngine
                 bool own = type.Assembly == typeof(Engine).Assembly;
                 foreach (var f in type.GetFields(_all))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!own && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (Copy(f.GetValue(source), map, out var value)) f.SetValue(target, value);
                 }
@@ -276,7 +276,7 @@ namespace UnityEngine
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Engine).Assembly && type.IsValueType) return true;
-            if (!type.IsValueType && !type.IsSerializable) return false;
+            if (!type.IsValueType && !type.IsDefined(typeof(SerializableAttribute), false)) return false;
             copy = Activator.CreateInstance(type, true);
             CopyFields(value, copy, map);
             return true;

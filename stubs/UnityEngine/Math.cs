@@ -91,8 +91,6 @@ namespace UnityEngine
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static Color red => new Color(1, 0, 0);
-        public static Color blue => new Color(0, 0, 1);
     }
 
     public static class ColorUtility
