@@ -38,11 +38,14 @@ public class HandsTests : SceneTest
 
         second.Select(hand);
         weapon.SecondHandActivated();
+        weapon.lerpForce = 1;
+        second.transform.position = new Vector3(0, 3, 0);
         rb.angularVelocity = Vector3.one;
         Frames(1);
-        Assert.Equal((false, Vector3.zero), (first.trackRotation, rb.angularVelocity));
+        var turn = Vector3.Cross(_marker.transform.forward, second.transform.position - _marker.transform.position);
+        Assert.False(first.trackRotation);
+        Assert.True(Vector3.Dot(rb.angularVelocity, turn) > 0 && Vector3.Cross(rb.angularVelocity, turn) == Vector3.zero);
 
-        second.transform.position = new Vector3(0, 3, 0);
         first.Select(null);
         weapon.FirstHandDeactivated();
         Frames(1);

@@ -24,7 +24,7 @@ public class VoiceTests : SceneTest
         var second = new GameObject().AddComponent<VoiceChat>();
         Frames(1);
         Assert.True(VoiceChat.Instance == _voiceChat && second == null && _voiceChat.Disposed);
-        Assert.Contains("Error: [VoiceChat] this platfom is not supported!", Logs);
+        Assert.Single(Logs, "Error: [VoiceChat] this platfom is not supported!");
         _voiceChat.Mute();
         Assert.True(VivoxService.Instance.Client.AudioInputDevices.Muted);
         _voiceChat.Unmute();

@@ -31,17 +31,17 @@ namespace Unity.Netcode
             return true;
         }
 
-        /// <summary>Starts a client only; it joins as the given client id.</summary>
-        public bool StartClient(ulong clientId = 1)
+        /// <summary>Starts a client only; it joins as client 1, the first id a server hands out.</summary>
+        public bool StartClient()
         {
             IsClient = true;
-            LocalClientId = clientId;
-            ConnectClient(clientId);
+            LocalClientId = 1;
+            ConnectClient(LocalClientId);
             return true;
         }
 
         /// <summary>Stand-in call: a further client connects with this id.</summary>
-        public void ConnectClient(ulong clientId) => _clients[clientId] = new NetworkClient { ClientId = clientId };
+        public void ConnectClient(ulong clientId) => _clients[clientId] = new NetworkClient();
 
         /// <summary>Stand-in for the transport: an RPC that a remote client sent runs on its target here.</summary>
         public void ReceiveRpc(NetworkBehaviour target, string rpcName, params object[] args)
@@ -58,7 +58,6 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId { get; internal set; }
         public NetworkObject PlayerObject { get; internal set; }
     }
 

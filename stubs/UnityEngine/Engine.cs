@@ -1,5 +1,5 @@
-// Stand-in for Unity's player loop and scene loading: Engine.Frame runs one frame (Start, FixedUpdate, Update,
-// coroutines, then the frame's Destroy calls), Engine.Quit empties the world, Set fills a serialized field.
+// Stand-in for Unity's player loop and scene loading: Engine.Frame runs one frame (the loading's Destroy calls,
+// Start, FixedUpdate, the physics step, Update, coroutines, then the frame's Destroy calls), Engine.Quit empties the world, Set fills a serialized field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +29,7 @@ namespace UnityEngine
             Time.frameCount++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
+            DestroyWaiting();
             var behaviours = Live().OfType<MonoBehaviour>().ToList();
             foreach (var b in behaviours.Where(b => !b.started && b.isActiveAndEnabled))
             {
@@ -36,12 +37,22 @@ namespace UnityEngine
                 Send(b, "Start");
             }
             foreach (var b in behaviours) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
+            foreach (var rb in Live().OfType<Rigidbody>())
+            {
+                rb.angularVelocity += rb.keptTorque;
+                rb.keptTorque = Vector3.zero;
+            }
             foreach (var b in behaviours) if (b.isActiveAndEnabled) Send(b, "Update");
             foreach (var r in _routines.ToList())
             {
                 if (r.Owner == null) _routines.Remove(r);
                 else if (Time.frameCount >= r.ReadyFrame && Time.time >= r.ReadyTime && !Step(r)) _routines.Remove(r);
             }
+            DestroyWaiting();
+        }
+
+        private static void DestroyWaiting()
+        {
             while (_toDestroy.Count > 0)
             {
                 var obj = _toDestroy[0];

@@ -118,7 +118,11 @@ namespace UnityEngine
         public float maxAngularVelocity { get; set; } = 7;
         public bool isKinematic { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => angularVelocity += torque;
+        internal Vector3 keptTorque;
+
+        /// <summary>Keeps the torque until the frame's physics step (unit inertia).</summary>
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+            => keptTorque += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque : torque * Time.deltaTime;
     }
 
     public class Mesh : Object { }

@@ -42,8 +42,12 @@ namespace Xsolla.Inventory
         /// <summary>The store's error for the next requests, or null; set only by a test's own call.</summary>
         public static Error Failure { get; set; }
 
-        /// <summary>Stand-in call for a test: the store now holds this balance.</summary>
-        public static void AddBalance(string sku, int amount) => _balances.Add(new VirtualCurrencyBalance { sku = sku, amount = amount });
+        /// <summary>Stand-in call for a test: the store now holds this balance of the SKU.</summary>
+        public static void AddBalance(string sku, int amount)
+        {
+            _balances.RemoveAll(balance => balance.sku == sku);
+            _balances.Add(new VirtualCurrencyBalance { sku = sku, amount = amount });
+        }
 
         public static void GetVirtualCurrencyBalance(Action<VirtualCurrencyBalances> onSuccess, Action<Error> onError, string appId)
         {

@@ -114,13 +114,8 @@ public class AdminPanelSetting : MonoBehaviour
 {
     [SerializeField] private Selectable _control;
 
-    private ClientServerInteractor _interactor;
-    private GameModeInfo _modeInfo;
-
     public void Init(ClientServerInteractor interactor, GameModeInfo modeInfo, bool interactable)
     {
-        _interactor = interactor;
-        _modeInfo = modeInfo;
         UpdateInteractableState(interactable);
     }
 
@@ -129,9 +124,5 @@ public class AdminPanelSetting : MonoBehaviour
         _control.interactable = state;
     }
 
-    public void Dispose()
-    {
-        _interactor = null;
-        _modeInfo = null;
-    }
+    public void Dispose() { }
 }
