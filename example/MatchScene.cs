@@ -88,7 +88,7 @@ public class MatchScene
         return scene;
     }
 
-    // Netcode spawns the interactor; the local player that it spawns gets its watches wired.
+    // Netcode spawns the interactor; the local player that it spawns gets its watches wired to the interactor's init.
     public void Spawn()
     {
         Interactor.GetComponent<NetworkObject>().Spawn();
@@ -98,7 +98,7 @@ public class MatchScene
             foreach (var watch in localPlayer.GetComponentsInChildren<Watch>())
             {
                 InteractorInitialized.AddListener(watch.Init);
-                watch.InitPlayer();
+                InteractorInitialized.AddListener(watch.InitPlayer);
             }
         }
     }

@@ -61,12 +61,14 @@ public class WatchTests : SceneTest
     [Fact]
     public void IndicatorsShowTheHitsLeftAndTheWatchGrowsWhileAHandIsNear()
     {
+        _scene.ModeInfo.HitCount = 2;
         Start(new GameMode(GameMode.Modes.Classic, _scene.ModeInfo, _scene.Room));
+        Assert.Equal(2, Lit(0));
         var network = PlayerUtils.LocalPlayer.Network;
         network.NetworkHitCount.Value = 1;
-        Assert.Equal(2, Lit(0));
-        _scene.ModeInfo.HitCount = 2;
-        Assert.Equal(1, Lit(1));
+        Assert.Equal(1, Lit(0));
+        _scene.ModeInfo.HitCount = 3;
+        Assert.Equal(2, Lit(1));
 
         var watch = _watches[0].transform;
         var hand = new GameObject("Hand") { layer = LayerMask.NameToLayer("Hands") };
