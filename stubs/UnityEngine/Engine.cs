@@ -1,5 +1,6 @@
 // Stand-in for Unity's player loop and scene loading: Engine.Frame runs one frame (the loading's Destroy calls,
-// Start, FixedUpdate, the physics step, Update, coroutines, then the frame's Destroy calls), Engine.Quit empties the world, Set fills a serialized field.
+// Start, FixedUpdate, the physics step, Update, coroutines, then the frame's Destroy calls), Engine.Quit empties
+// the world, Set fills a serialized field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
