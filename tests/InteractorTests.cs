@@ -150,6 +150,12 @@ public class InteractorTests : SceneTest
             Frames(1);
             Assert.True(player.Blink.EyesOpen);
             Assert.Equal(midGame, player.Network.MidGameJoinInitFinished);
+
+            var network = NetworkManager.Singleton;
+            network.ConnectClient(1);
+            network.ReceiveRpc(1, scene.Interactor, "RequestSpawnServerRpc", PlayerPrefabType.Player);
+            network.ReceiveRpc(1, scene.Interactor, "RequestPlayerInitServerRpc");
+            Assert.Equal(midGame, network.ConnectedClients[1].PlayerObject.GetComponent<NetworkPlayer>().SpawnKilled);
             Engine.Quit();
         }
     }
@@ -167,8 +173,8 @@ public class InteractorTests : SceneTest
         interactor.ConnectedPlayersChanged += players => _events.Add($"players {players}");
         network.ConnectClient(1);
         network.ConnectClient(2);
-        network.ReceiveRpc(interactor, "RequestSpawnServerRpc", 1ul, PlayerPrefabType.Player);
-        network.ReceiveRpc(interactor, "RequestSpawnServerRpc", 2ul, PlayerPrefabType.Spectator);
+        network.ReceiveRpc(1, interactor, "RequestSpawnServerRpc", PlayerPrefabType.Player);
+        network.ReceiveRpc(2, interactor, "RequestSpawnServerRpc", PlayerPrefabType.Spectator);
         Assert.Equal((2, 1), (interactor.ConnectedClients, interactor.ConnectedPlayers));
 
         network.ConnectedClients[1].PlayerObject.GetComponent<NetworkPlayer>().Kick();
@@ -186,12 +192,12 @@ public class InteractorTests : SceneTest
             var scene = MatchScene.Build();
             var mode = StartServerMatch(scene, new GameMode(GameMode.Modes.Classic, scene.ModeInfo, scene.Room));
             new GameObject("PlayerLayout").AddComponent<PlayerLayout>().Set("_layoutTxt", layoutTxt);
-            scene.Interactor.CustomLayoutUploadRequestServerRpc(0);
+            scene.Interactor.CustomLayoutUploadRequestServerRpc();
             Assert.Equal(layoutTxt == text, mode.CustomLayout.Loaded);
             Assert.Equal(layoutTxt == text, Logs.Contains("Log: [MapVotingServer] Maps shuffled"));
 
             PlayerLayout.Instance.Set("_layoutTxt", "short");
-            scene.Interactor.CustomLayoutUploadRequestServerRpc(0);
+            scene.Interactor.CustomLayoutUploadRequestServerRpc();
             Assert.Equal(layoutTxt == text ? text : null, mode.CustomLayout.Layout);
             Engine.Quit();
         }

@@ -1,4 +1,5 @@
 using TMPro;
+using Unity.Netcode;
 using Unity.Services.Vivox;
 using UnityEngine;
 using Xunit;
@@ -58,10 +59,11 @@ public class VoiceTests : SceneTest
     [Fact]
     public void ServersChannelNameReachesTheAskingClient()
     {
+        new GameObject().AddComponent<NetworkManager>().StartHost();
         var network = new GameObject().AddComponent<VoiceChatNetwork>();
         string channel = null;
         network.ChannelNameInitialized += name => channel = name;
-        network.RequestChannelNameServerRpc(1);
+        network.RequestChannelNameServerRpc();
         Assert.Equal(29, channel.Length);
     }
 

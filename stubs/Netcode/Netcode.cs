@@ -1,7 +1,9 @@
 // Stand-in for Unity Netcode for GameObjects: one process holds the server and the client, as host mode does.
-// There is no transport: a [ServerRpc] or [ClientRpc] method is a plain call that runs its body at once.
+// There is no transport: a [ServerRpc] or [ClientRpc] method is a plain call that runs its body at once, and a
+// [ServerRpc] called here was sent by this process's client.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -43,9 +45,14 @@ namespace Unity.Netcode
         /// <summary>Stand-in call: a further client connects with this id.</summary>
         public void ConnectClient(ulong clientId) => _clients[clientId] = new NetworkClient();
 
-        /// <summary>Stand-in for the transport: an RPC that a remote client sent runs on its target here.</summary>
-        public void ReceiveRpc(NetworkBehaviour target, string rpcName, params object[] args)
-            => target.GetType().GetMethod(rpcName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+        /// <summary>Stand-in for the transport: an RPC that a remote client sent runs on its target here, its
+        /// ServerRpcParams naming that sender.</summary>
+        public void ReceiveRpc(ulong senderClientId, NetworkBehaviour target, string rpcName, params object[] args)
+        {
+            var method = target.GetType().GetMethod(rpcName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var sent = new ServerRpcParams { Receive = new ServerRpcReceiveParams { SenderClientId = senderClientId } };
+            method.Invoke(target, method.GetParameters().Length > args.Length ? args.Append(sent).ToArray() : args);
+        }
 
         public void DisconnectClient(ulong clientId)
         {
@@ -127,4 +134,16 @@ namespace Unity.Netcode
 
     public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
     public struct ClientRpcParams { public ClientRpcSendParams Send; }
+
+    public struct ServerRpcReceiveParams
+    {
+        private ulong? _senderClientId;
+        public ulong SenderClientId
+        {
+            get => _senderClientId ?? NetworkManager.Singleton.LocalClientId;
+            set => _senderClientId = value;
+        }
+    }
+
+    public struct ServerRpcParams { public ServerRpcReceiveParams Receive; }
 }

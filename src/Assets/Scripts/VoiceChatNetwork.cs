@@ -14,8 +14,9 @@ public class VoiceChatNetwork : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void RequestChannelNameServerRpc(ulong requesterId)
+    public void RequestChannelNameServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        var requesterId = serverRpcParams.Receive.SenderClientId;
         ulong[] targetClients = new ulong[] { requesterId };
         ClientRpcParams clientRpcParams = new ClientRpcParams { Send = new ClientRpcSendParams { TargetClientIds = targetClients } };
 

@@ -56,7 +56,7 @@ public class VoiceChatPlayer : MonoBehaviour
         {
             _interactor = (ClientServerInteractor)mono;
             _interactor.VoiceChatNetwork.ChannelNameInitialized += OnChannelNameInitialized;
-            _interactor.VoiceChatNetwork.RequestChannelNameServerRpc(_player.OwnerClientId);
+            _interactor.VoiceChatNetwork.RequestChannelNameServerRpc();
 
 			_initialized = true;
 		}

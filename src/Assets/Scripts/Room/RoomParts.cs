@@ -82,8 +82,9 @@ public class AdminPanelServer : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void RequestJoinCodeServerRpc(ulong clientId)
+    public void RequestJoinCodeServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        var clientId = serverRpcParams.Receive.SenderClientId;
         var rpcParams = new ClientRpcParams
         {
             Send = new ClientRpcSendParams

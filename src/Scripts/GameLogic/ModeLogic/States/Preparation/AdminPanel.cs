@@ -68,7 +68,7 @@ public class AdminPanel : MonoBehaviour {
             bool isPrivate = !_interactor.AdminPanelServer.MadePublic.Value;
             if (isPrivate) {
                 _interactor.AdminPanelServer.JoinCodeChanged += OnJoinCodeChanged;
-                _interactor.AdminPanelServer.RequestJoinCodeServerRpc(Utils.LocalClientId);
+                _interactor.AdminPanelServer.RequestJoinCodeServerRpc();
             }
             InitSettings(isPrivate);
             UpdateInteractableState(isPrivate);

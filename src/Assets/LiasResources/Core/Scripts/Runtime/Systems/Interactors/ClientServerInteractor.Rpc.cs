@@ -5,8 +5,9 @@ using UnityEngine;
 public partial class ClientServerInteractor
 {
     [ServerRpc(RequireOwnership = false)]
-    private void RequestSpawnServerRpc(ulong clientId, PlayerPrefabType prefabType)
+    private void RequestSpawnServerRpc(PlayerPrefabType prefabType, ServerRpcParams serverRpcParams = default)
     {
+        var clientId = serverRpcParams.Receive.SenderClientId;
         var template = prefabType == PlayerPrefabType.Player ? _playerTemplate
             : prefabType == PlayerPrefabType.InvisiblePlayer ? _invisiblePlayerTemplate
             : _spectatorTemplate;
@@ -45,7 +46,7 @@ public partial class ClientServerInteractor
 
         InitHappened?.Invoke();
 
-        if (PlayerUtils.LocalPlayer != null) RequestPlayerInitServerRpc(Utils.LocalClientId);
+        if (PlayerUtils.LocalPlayer != null) RequestPlayerInitServerRpc();
     }
 
     [ClientRpc]

@@ -506,7 +506,7 @@ public partial class ClientServerInteractor : NetworkBehaviour
         }
 
         Logger.Log($"{_logStart} Requesting to spawn as {ClientMasterInteractor.Instance.PlayerPrefabType}");
-        RequestSpawnServerRpc(Utils.LocalClientId, ClientMasterInteractor.Instance.PlayerPrefabType);
+        RequestSpawnServerRpc(ClientMasterInteractor.Instance.PlayerPrefabType);
 
         if (ObjectsRegistry.TryGetObjectOfType(typeof(CommonRoom), out var commonRoom)) _commonRoom = (CommonRoom)commonRoom;
         if(_commonRoom != null) _commonRoom.InitServerInteractor(this);
@@ -559,8 +559,9 @@ public partial class ClientServerInteractor : NetworkBehaviour
 
     // Send to a client the FinishPlayerInitClientRpc()
     [ServerRpc(RequireOwnership = false)]
-    public void RequestPlayerInitServerRpc(ulong clientId)
+    public void RequestPlayerInitServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        var clientId = serverRpcParams.Receive.SenderClientId;
         var rpcParams = new ClientRpcParams
         {
             Send = new ClientRpcSendParams
@@ -717,8 +718,9 @@ public partial class ClientServerInteractor : NetworkBehaviour
     }
     
     [ServerRpc(RequireOwnership = false)]
-    public void CustomLayoutUploadRequestServerRpc(ulong sender)
+    public void CustomLayoutUploadRequestServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        var sender = serverRpcParams.Receive.SenderClientId;
         if (!_gameMode.CustomLayout.Loaded && !_customLayoutUploadAttempted)
         {
             _customLayoutUploadAttempted = true;
