@@ -80,7 +80,7 @@ public class MatchScene
         Child(settings, "HitCount").AddComponent<AdminPanelSetting>().Set("_control", settings.AddComponent<Toggle>());
         var joinSection = Child(panel, "JoinSection");
         scene.AdminPanel = panel.AddComponent<AdminPanel>()
-            .Set("_joinSection", joinSection).Set("_joinCodeView", joinSection.AddComponent<TMP_Text>())
+            .Set("_joinSection", joinSection).Set("_joinCodeView", joinSection.AddComponent<TextMeshProUGUI>())
             .Set("_goPublicButton", panel.AddComponent<Button>()).Set("_settingsContainer", settings.transform);
 
         root.SetActive(true);
@@ -118,7 +118,7 @@ public class MatchScene
             var visuals = Child(wrist, "Visuals");
             var indicators = Enumerable.Range(0, 3).Select(i => Child(visuals, $"Indicator{i}")).ToList();
             wrist.AddComponent<Watch>()
-                .Set("visuals", visuals).Set("timeText", Child(visuals, "Time").AddComponent<TMP_Text>())
+                .Set("visuals", visuals).Set("timeText", Child(visuals, "Time").AddComponent<TextMeshPro>())
                 .Set("isLeft", isLeft).Set("indicators", indicators)
                 .Set("red", new Color(1, 0, 0)).Set("blue", new Color(0, 0, 1))
                 .Set("increaseScale", 1.5f).Set("_lerpSpeed", 0.5f)

@@ -72,7 +72,7 @@ public class SettingsTests : SceneTest
         TMP_Text View(string sku)
         {
             var view = Add<VirtualCurrencyView>();
-            var text = view.gameObject.AddComponent<TMP_Text>();
+            var text = view.gameObject.AddComponent<TextMeshProUGUI>();
             text.text = "Coins: #";
             view.Set("_sku", sku).Set("_view", text).Set("_symbolToReplace", "#").Set("_loginRequiredMsg", "log in").Set("_refreshDelay", 2f);
             return text;

@@ -88,7 +88,7 @@ public class WatchTests : SceneTest
         var skin = new GameObject("Skin");
         var indicators = Enumerable.Range(0, 2).Select(i => new GameObject($"Indicator{i}")).ToList();
         indicators.ForEach(indicator => indicator.transform.SetParent(skin.transform));
-        var time = skin.AddComponent<TMP_Text>();
+        var time = skin.AddComponent<TextMeshPro>();
         _watches[0].UpdateVisualsInfo(skin.AddComponent<WatchSkinInfo>().Set("_time", time).Set("_hitIndicators", indicators));
 
         _mode.State = new Preparation();

@@ -1,14 +1,18 @@
-// Stand-in for TextMeshPro (TMPro): a text component and a dropdown with its options.
+// Stand-in for TextMeshPro (TMPro): the text components (3D and UI) and a dropdown with its options.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
 namespace TMPro
 {
-    public class TMP_Text : MonoBehaviour
+    public abstract class TMP_Text : MonoBehaviour
     {
         public string text { get; set; } = "";
     }
+
+    public class TextMeshPro : TMP_Text { }
+
+    public class TextMeshProUGUI : TMP_Text { }
 
     public class TMP_Dropdown : MonoBehaviour
     {
