@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.XR.Interaction.Toolkit;
 using Xunit;
 
-// Section G of JOBS.md: the marker held in the hands.
+// The marker held in the hands.
 public class HandsTests : SceneTest
 {
     private readonly GameObject _marker = new GameObject("Marker");

@@ -4,7 +4,7 @@ using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
-// Section A of JOBS.md: ClientServerInteractor relays the dedicated server's match to the clients.
+// ClientServerInteractor relays the dedicated server's match to the clients.
 public class InteractorTests : SceneTest
 {
     private readonly List<string> _events = new List<string>();

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Section F of JOBS.md: the server's start-area rule and the private room's admin panel.
+// The server's start-area rule and the private room's admin panel.
 public class RulesTests : SceneTest
 {
     private static MatchScene Start(bool dedicatedServer = false, bool publicRoom = false)

@@ -7,7 +7,7 @@ using Xsolla.Core;
 using Xsolla.Inventory;
 using Xunit;
 
-// Section D of JOBS.md: video settings and the HUD.
+// Video settings and the HUD.
 public class SettingsTests : SceneTest
 {
     private static T Add<T>(string name = "Object") where T : Component => new GameObject(name).AddComponent<T>();

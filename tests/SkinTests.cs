@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
 
-// Section C of JOBS.md: skins picked by the player, loaded through Addressables by AssetID.
+// Skins picked by the player, loaded through Addressables by AssetID.
 public class SkinTests : SceneTest
 {
     private readonly GameObject _content = new GameObject("Content");

@@ -4,7 +4,7 @@ using Unity.Services.Vivox;
 using UnityEngine;
 using Xunit;
 
-// Section E of JOBS.md: voice chat, switched off in this code (PlatformNotSupported).
+// Voice chat, switched off in this code (PlatformNotSupported).
 public class VoiceTests : SceneTest
 {
     private readonly VoiceChat _voiceChat = new GameObject("VoiceChat").AddComponent<VoiceChat>();

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Section B of JOBS.md: the wrist watches of the local player.
+// The wrist watches of the local player.
 public class WatchTests : SceneTest
 {
     private readonly MatchScene _scene = MatchScene.Build();
