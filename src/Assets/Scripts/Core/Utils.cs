@@ -25,7 +25,7 @@ public static class Utils
     }
 
     // Runs the action on the next frame.
-    public static void W1(Action action)
+    public static void WaitFrameAndPerform(Action action)
     {
         Run(Perform(null, action));
     }

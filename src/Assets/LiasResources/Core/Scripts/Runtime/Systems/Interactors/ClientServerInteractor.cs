@@ -225,7 +225,7 @@ public partial class ClientServerInteractor : NetworkBehaviour
         // Initialize ClientServerInteractor on client side
         if (!IsServer)
         {
-            Utils.W1(() =>
+            Utils.WaitFrameAndPerform(() =>
             {
                 _interactorAvailableEvent.Raise(true);
             });
@@ -583,7 +583,7 @@ public partial class ClientServerInteractor : NetworkBehaviour
             }
             
             player.Network.SpawnKill();
-            Utils.W1(() =>
+            Utils.WaitFrameAndPerform(() =>
             {
                 FinishPlayerInitClientRpc(midGameJoin, rpcParams);
             });
