@@ -64,11 +64,11 @@ public class VideoSettings : MonoBehaviour
             }
         }
 
-        if (DataSerializer.TryLoadValue(GeneralSettings.FFR, out int result1))
+        if (DataSerializer.TryLoadValue(GeneralSettings.FFR, out int ffrResult))
         {
             for (int i = 0; i < FFRToggles.Count; i++)
             {
-                bool result = FFRToggles[i].Value == result1;
+                bool result = FFRToggles[i].Value == ffrResult;
                 FFRToggles[i].Toggle.isOn = result;
             }
         }
