@@ -64,12 +64,12 @@ public class WatchUpdaterKOTH : WatchUpdater
 
         if (Interactor.CurrentState is InRound)
         {
-            var array = TimeText.text.Split(':');
+            var parts = TimeText.text.Split(':');
             var color = IsLeft ? _redHex : _blueHex;
 
-            var oldColon = $"<color=#{color}>:</color>";
+            var coloredColon = $"<color=#{color}>:</color>";
 
-            TimeText.text = array[0] + oldColon + array[1];
+            TimeText.text = parts[0] + coloredColon + parts[1];
         }
         
     }
