@@ -212,10 +212,10 @@ public class VoiceChat : MonoBehaviour
         }
     }
 
-    public bool TryFindDevice(string name, string type, bool exactName, out IAudioDevice inputDevice)
+    public bool TryFindDevice(string name, string type, bool exactName, out IAudioDevice device)
     {
         Logger.Log($"{_logStart} Trying to find device " + name);
-        inputDevice = null;
+        device = null;
 
         VivoxUnity.IReadOnlyDictionary<string, IAudioDevice> devices;
         if (type == "Input")
@@ -243,7 +243,7 @@ public class VoiceChat : MonoBehaviour
             if (success)
             {
                 Logger.Log($"{_logStart} Device " + name + " found!");
-                inputDevice = devices[key];
+                device = devices[key];
                 return true;
             }
         }
