@@ -126,19 +126,19 @@ public class VoiceChatSettings : MonoBehaviour
 			options.Add(new TMP_Dropdown.OptionData(devices[device].Name));
 		}
 
-		int _selectedId = 0;
+		int selectedId = 0;
 
 		for (int i = 0; i < options.Count; i++)
 		{
 			if (options[i].text == activeDevice.Name)
 			{
-				_selectedId = i;
+				selectedId = i;
 				break;
 			}
 		}
 
 		dropdown.options = options;
-		dropdown.value = _selectedId;
+		dropdown.value = selectedId;
 
 		if (_loadRequired)
         {
