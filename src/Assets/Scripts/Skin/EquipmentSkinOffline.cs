@@ -169,9 +169,7 @@ public class EquipmentSkinOffline : MonoBehaviour, ISkinnable
     }
     protected virtual async Task<VisualsInfo> PrepareToApply(SkinItem skin)
     {
-        VisualsInfo visualsInfo = await AssetLoader.LoadWithType<VisualsInfo>(skin.AssetID);
-
-        return visualsInfo;
+        return await AssetLoader.LoadWithType<VisualsInfo>(skin.AssetID);
     }
     private void ProcessApply(VisualsInfo visualsInfo)
     {

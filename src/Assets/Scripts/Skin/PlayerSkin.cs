@@ -161,9 +161,7 @@ public class PlayerSkin : NetworkBehaviour, ISkinnable
     }
     protected virtual async Task<SkinInfo> PrepareToApply(SkinItem skin)
     {
-        SkinInfo skinInfo = await AssetLoader.LoadWithType<SkinInfo>(skin.AssetID);
-
-        return skinInfo;
+        return await AssetLoader.LoadWithType<SkinInfo>(skin.AssetID);
     }
     protected virtual void ProcessApply(SkinItem skin, SkinInfo skinInfo, Action<string> onError, Action<SkinItem, GameObject> onSuccess)
     {

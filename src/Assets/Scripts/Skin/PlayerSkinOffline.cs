@@ -124,9 +124,7 @@ public class PlayerSkinOffline : MonoBehaviour
     }
     protected virtual async Task<SkinInfo> PrepareToApply(SkinItem skin)
     {
-        SkinInfo skinInfo = await AssetLoader.LoadWithType<SkinInfo>(skin.AssetID);
-
-        return skinInfo;
+        return await AssetLoader.LoadWithType<SkinInfo>(skin.AssetID);
     }
     protected virtual void ProcessApply(SkinItem skin, SkinInfo skinInfo, Action<string> onError, Action<SkinItem, GameObject> onSuccess)
     {
