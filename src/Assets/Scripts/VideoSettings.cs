@@ -59,8 +59,7 @@ public class VideoSettings : MonoBehaviour
         {
             for (int i = 0; i < FidelityToggles.Count; i++)
             {
-                bool result = FidelityToggles[i].Value == fidelityResult;
-                FidelityToggles[i].Toggle.isOn = result;
+                FidelityToggles[i].Toggle.isOn = FidelityToggles[i].Value == fidelityResult;
             }
         }
 
@@ -68,8 +67,7 @@ public class VideoSettings : MonoBehaviour
         {
             for (int i = 0; i < FFRToggles.Count; i++)
             {
-                bool result = FFRToggles[i].Value == ffrResult;
-                FFRToggles[i].Toggle.isOn = result;
+                FFRToggles[i].Toggle.isOn = FFRToggles[i].Value == ffrResult;
             }
         }
 
@@ -77,8 +75,7 @@ public class VideoSettings : MonoBehaviour
         {
             for (int i = 0; i < FPSToggles.Count; i++)
             {
-                bool result = FPSToggles[i].Value == fpsResult;
-                FPSToggles[i].Toggle.isOn = result;
+                FPSToggles[i].Toggle.isOn = FPSToggles[i].Value == fpsResult;
             }
         }
 
@@ -86,8 +83,7 @@ public class VideoSettings : MonoBehaviour
         {
             for (int i = 0; i < SharpenToggles.Count; i++)
             {
-                bool result = SharpenToggles[i].Value == sharpenResult;
-                SharpenToggles[i].Toggle.isOn = result;
+                SharpenToggles[i].Toggle.isOn = SharpenToggles[i].Value == sharpenResult;
             }
         }
     }
